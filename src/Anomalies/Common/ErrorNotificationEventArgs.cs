@@ -1,0 +1,17 @@
+using System;
+
+namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Common
+{
+	public class ErrorNotificationEventArgs : EventArgs
+	{
+		public ErrorNotificationEventArgs(Exception exception)
+		{
+			// A null exception is rejected so handlers can rely on Exception being set.
+			Ixdalin.Ace.ManagedDialogs.Common.Guard.NotNull(exception, nameof(exception));
+
+			Exception = exception;
+		}
+
+		public Exception Exception { get; }
+	}
+}
