@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Ixdalin.Ace.Common;
+using Ixdalin.Ace.ManagedDialogs.Common;
 
 namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Common
 {

@@ -1,4 +1,4 @@
-namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Models
+namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Models.Contracts
 {
     public class Anomaly
     {

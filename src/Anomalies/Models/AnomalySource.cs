@@ -10,7 +10,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Ixdalin.Ace.Common;
+using Ixdalin.Ace.ManagedDialogs.Common;
 using Ixdalin.Ace.ManagedDialogs.Anomalies.Configuration;
 
 using Confluent.Kafka;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Ixdalin.Ace.Common;
+using Ixdalin.Ace.ManagedDialogs.Common;
 using IxdalinST_ACE;
 
 namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Models

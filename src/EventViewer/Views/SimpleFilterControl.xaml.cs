@@ -1,4 +1,3 @@
-using Ixdalin.Ace.Common.Extensions;
 using Ixdalin.Ace.ManagedDialogs.EventViewer.Filters;
 using Ixdalin.Ace.ManagedDialogs.EventViewer.Interfaces;
 using Ixdalin.Ace.Services.Framework.Events;
