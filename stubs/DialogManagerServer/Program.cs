@@ -160,11 +160,6 @@ namespace Ixdalin.DialogManager.Server
             var pageSize = MaxPageSize;
             if (filter.Limit.HasValue)
             {
-                if (filter.Limit.Value < 1)
-                {
-                    throw new ArgumentException("Limit must be at least 1.");
-                }
-
                 pageSize = Math.Min(pageSize, filter.Limit.Value);
             }
 
