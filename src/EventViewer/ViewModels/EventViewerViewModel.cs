@@ -249,8 +249,9 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.ViewModels
             }
             finally
             {
-                // LimitReached is set only when the row count equals the limit exactly.
-                if (Events.Count() == _filterProvider.Filter.Limit)
+                // LimitReached is set only when the row count equals the last read limit exactly;
+                // before the first valid filter there is no limit (0).
+                if (_limit > 0 && Events.Count() == _limit)
                 {
                     LimitReached = true;
                 }
