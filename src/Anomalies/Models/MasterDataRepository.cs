@@ -28,9 +28,6 @@ namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Models
 
 			EnsureInitialLoadDone();
 
-			// _persons is assigned a fresh dictionary before every lookup.
-			_persons = new Dictionary<string, Person>();
-
 			if (!_persons.ContainsKey(personId))
 			{
 				if (TryLoadPersonById(_dataExchange.Value, personId, out person))
