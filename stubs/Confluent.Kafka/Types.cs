@@ -30,7 +30,6 @@ namespace Confluent.Kafka
         /// <summary>True when this is an error.</summary>
         public static implicit operator bool(Error error) => error != null && error.Code != ErrorCode.NoError;
 
-        public override string ToString() => Reason;
     }
 
     public class KafkaException : Exception
@@ -87,17 +86,13 @@ namespace Confluent.Kafka
 
     public class Message<TKey, TValue>
     {
-        public Message(string topic, TKey key, TValue value, Offset offset, Error error)
+        public Message(TValue value, Offset offset, Error error)
         {
-            Topic = topic;
-            Key = key;
             Value = value;
             Offset = offset;
             Error = error;
         }
 
-        public string Topic { get; }
-        public TKey Key { get; }
         public TValue Value { get; }
         public Offset Offset { get; }
         public Error Error { get; }
