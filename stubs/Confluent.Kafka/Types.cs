@@ -8,8 +8,7 @@ namespace Confluent.Kafka
     public enum ErrorCode
     {
         NoError = 0,
-        Local_Transport = -195,
-        Local_UnknownTopic = -188
+        Local_Transport = -195
     }
 
     public class Error
