@@ -25,7 +25,7 @@ namespace Ixdalin.Ace.ManagedDialogs
         {
             // The same value is used by the view to enable or disable a host button, following
             // whether the connect command can run.
-            return DialogButtons.Invalid;
+            return DialogButtons.Refresh;
         }
 
         public override bool Initialize()

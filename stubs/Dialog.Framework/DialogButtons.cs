@@ -9,7 +9,6 @@ namespace Ixdalin.Ace.Dialog.Framework.Common
         Save = 1,
         Refresh = 2,
         Print = 4,
-        EmptyCur = 8,
-        Invalid = 16
+        EmptyCur = 8
     }
 }

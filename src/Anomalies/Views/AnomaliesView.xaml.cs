@@ -105,7 +105,7 @@ namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Views
         {
             bool enabled = this.ViewModel.ConnectCommand.CanExecute(null);
             // Keeps the host button enabled only while a reconnect is possible.
-            _hostDialog.EnableButton((int)DialogButtons.Invalid, enabled);
+            _hostDialog.EnableButton((int)DialogButtons.Refresh, enabled);
         }
 
         /// <summary>
