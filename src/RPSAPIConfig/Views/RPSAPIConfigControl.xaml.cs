@@ -232,9 +232,7 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
                 System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_ErrorSavingSettings, _msgBoxtitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
-                // Rethrown after the message; since this is async void, it surfaces on the
-                // dispatcher unless the exception occurs before the first await.
-                throw;
+                _logger.LogError(ex.Message);
             }
         }
 
