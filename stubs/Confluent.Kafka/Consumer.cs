@@ -68,7 +68,7 @@ namespace Confluent.Kafka
                 if (_position < lines.Length)
                 {
                     var value = _valueDeserializer.Deserialize(_topic, Encoding.UTF8.GetBytes(lines[_position]));
-                    message = new Message<TKey, TValue>(value, new Offset(_position), new Error(ErrorCode.NoError));
+                    message = new Message<TKey, TValue>(value, 0, new Offset(_position), new Error(ErrorCode.NoError));
                     _position++;
                     _eofRaised = false;
                     return true;

@@ -85,14 +85,16 @@ namespace Confluent.Kafka
 
     public class Message<TKey, TValue>
     {
-        public Message(TValue value, Offset offset, Error error)
+        public Message(TValue value, int partition, Offset offset, Error error)
         {
             Value = value;
+            Partition = partition;
             Offset = offset;
             Error = error;
         }
 
         public TValue Value { get; }
+        public int Partition { get; }
         public Offset Offset { get; }
         public Error Error { get; }
     }

@@ -1,5 +1,6 @@
 using System;
 
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -62,10 +63,10 @@ namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Models
 		}
 
 		/// <summary>
-		/// Shared across subscriptions. A resubscribe resumes right after the last delivered
-		/// message instead of replaying from the beginning.
+		/// Shared across subscriptions, one entry per partition. A resubscribe resumes each partition
+		/// right after its last delivered message instead of replaying from the beginning.
 		/// </summary>
-		private Offset _offset = Offset.Beginning;
+		private readonly ConcurrentDictionary<int, Offset> _offsets = new ConcurrentDictionary<int, Offset>();
 
 		private readonly BehaviorSubject<bool> _isConnecting;
 
@@ -76,9 +77,9 @@ namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Models
 				_isConnecting.OnNext(true);
 				using (var consumer = CreateConsumer())
 				{
-					// Offsets are assigned manually from _offset because auto commit is off, so no
+					// Offsets are assigned manually from _offsets because auto commit is off, so no
 					// committed position exists for the group.
-					consumer.OnPartitionsAssigned += (sender, e) => consumer.Assign(e.Select(topicPartition => new TopicPartitionOffset(topicPartition, _offset)));
+					consumer.OnPartitionsAssigned += (sender, e) => consumer.Assign(e.Select(topicPartition => new TopicPartitionOffset(topicPartition, _offsets.TryGetValue(topicPartition.Partition, out var offset) ? offset : Offset.Beginning)));
 
 					var kafkaError = new Error(ErrorCode.NoError);
 					consumer.OnError += (sender, e) =>
@@ -127,7 +128,7 @@ namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Models
 
 							// Advanced only after OnNext returns. A message whose handling throws
 							// is read again on the next subscription.
-							_offset = message.Offset + 1;
+							_offsets[message.Partition] = message.Offset + 1;
 						}
 					}
 				}
