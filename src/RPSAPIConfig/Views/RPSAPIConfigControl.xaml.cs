@@ -142,34 +142,10 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
         {
             try
             {
-                var splittedAddress = httpAddress.Split(':');
-                var ipAddress = "";
-                var port = 0;
-                foreach (var s in splittedAddress)
-                {
-                    if (!s.ToUpper().StartsWith("HTTP"))
-                    {
-                        var tmpPort = 0;
-                        var s1 = s;
-                        // Compares by value, so an earlier part equal to the last one is also
-                        // treated as the port part.
-                        if (s1 == splittedAddress[splittedAddress.Length - 1])
-                        {
-                            if (int.TryParse(s1, out tmpPort))
-                            {
-                                port = tmpPort;
-                            }
-                            else
-                            {
-                                ipAddress = s.Replace(@"//", "");
-                            }
-                        }
-                        else
-                        {
-                            ipAddress = s.Replace(@"//", "");
-                        }
-                    }
-                }
+                // The scheme's default port is used when the URL names none; a path is ignored.
+                var uri = new Uri(httpAddress);
+                var ipAddress = uri.DnsSafeHost;
+                var port = uri.Port;
 
                 using (var client = new TcpClient(ipAddress, port))
                 {
