@@ -66,8 +66,10 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
             var reEnabled = false;
             try
             {
-                // Test whether we can reach the DlgMgr API
-                if (!CanConnectToClient(_hostDialog.GetDlgMgrBFFUrl()))
+                // Test whether we can reach the DlgMgr API, off the UI thread so the dialog does
+                // not freeze while the connect waits.
+                var bffUrl = _hostDialog.GetDlgMgrBFFUrl();
+                if (!await Task.Run(() => CanConnectToClient(bffUrl)).ConfigureAwait(true))
                 {
                     // The page stays disabled until a later activation reaches the backend.
                     System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_BackendConnectFailed, _msgBoxtitle,
