@@ -86,10 +86,13 @@ namespace Ixdalin.Ace.ManagedDialogs
         /// </summary>
         protected void ForceFocusChange()
         {
-            // The temporary box is never added to a form, so it is disposed of by nothing but the
-            // garbage collector.
+            // The temporary box is on this page only while it takes the focus; without a parent
+            // it could not take it.
             TextBox tempTB = new TextBox();
+            this.Controls.Add(tempTB);
             tempTB.Focus();
+            this.Controls.Remove(tempTB);
+            tempTB.Dispose();
         }
 
         #region Component Designer generated code
