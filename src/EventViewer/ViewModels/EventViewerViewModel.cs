@@ -148,6 +148,8 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.ViewModels
 
         private async Task CreateClientAsync()
         {
+            // Each refresh creates a new client, so the one it replaces is released first.
+            _client?.Dispose();
             _client = await _hostDialog.CreateClientAsync(ConfigureClientOptions);
         }
 
