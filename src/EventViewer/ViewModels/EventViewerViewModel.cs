@@ -184,6 +184,8 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.ViewModels
         {
             try
             {
+                // Set before the first await so a second refresh cannot start meanwhile.
+                IsRefreshing = true;
                 await CreateClientAsync();
                 _events.Clear();
                 LimitReached = false;
