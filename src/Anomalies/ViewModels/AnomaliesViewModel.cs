@@ -223,20 +223,21 @@ namespace Ixdalin.Ace.ManagedDialogs.Anomalies.ViewModels
                                 .GroupBy(kvp => kvp.Key)
                                 .Select((group) => group.First()); // Pick up first entry if multiple entries found for the same key(event parameter name)
 
-                // Replaces Placeholders with the actual metadata values
+                // Replaces Placeholders with the actual metadata values, "$" doubled so that it
+                // stays literal in the replacement
                 var messageText = metaData.Aggregate(
                                 formatted,
                                 (str, kvp) => Regex.Replace(
                             str,
                             Regex.Escape('<' + kvp.Key + '>'),
-                            kvp.Value,
+                            kvp.Value?.Replace("$", "$$"),
                             RegexOptions.IgnoreCase));
 
                 // Replace <sndr> by sender, as sender is not a metadata
                 messageText = Regex.Replace(
                             messageText,
                             "<sndr>",
-                            aceEvent.Sender,
+                            aceEvent.Sender?.Replace("$", "$$"),
                             RegexOptions.IgnoreCase);
 
                 return messageText;
