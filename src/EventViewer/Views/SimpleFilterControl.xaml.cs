@@ -252,12 +252,12 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.Views
         #region Methods - Private
 
         /// <summary>
-        /// An empty or null text adds no criterion. Whitespace-only text is still added here,
-        /// although it is not counted in the criteria total.
+        /// An empty, null or whitespace-only text adds no criterion, as it is not counted in the
+        /// criteria total.
         /// </summary>
         private void AddFilterCriteria(string fieldName, TextBox tb, List<FilterCriteria> list)
         {
-            if (string.IsNullOrEmpty(tb.Text))
+            if (string.IsNullOrWhiteSpace(tb.Text))
             {
                 return;
             }
