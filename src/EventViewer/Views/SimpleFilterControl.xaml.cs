@@ -598,7 +598,13 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.Views
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // The relative count choices are 1 through 100, and the first entry (1) is
-            // preselected.
+            // preselected. Loaded comes again each time the control is shown, and the list is
+            // filled only the first time.
+            if (_tbRelativeCount.Items.Count > 0)
+            {
+                return;
+            }
+
             for (int i = 1; i <= 100; i++)
             {
                 _tbRelativeCount.Items.Add(i);
