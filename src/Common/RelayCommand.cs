@@ -17,7 +17,7 @@ namespace Ixdalin.Ace.ManagedDialogs.Common
 
         /// <summary>Executes an action without a parameter.</summary>
         public RelayCommand(Action execute)
-          : this(execute, (Func<bool>)null)
+          : this(execute, null)
         {
         }
 

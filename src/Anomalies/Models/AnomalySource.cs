@@ -86,7 +86,7 @@ namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Models
 					{
 						// Only the first error is kept. Later errors do not overwrite it before
 						// the loop throws.
-						if (!(bool)kafkaError)
+						if (!kafkaError)
 						{
 							kafkaError = e;
 						}

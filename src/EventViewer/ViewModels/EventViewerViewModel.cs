@@ -164,7 +164,7 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.ViewModels
                 IList<EventType> messageDefs = await _client.EventTypes.GetAsync();
                 // Event types are de-duplicated first, keeping the first entry per id, so repeated
                 // ids do not throw here.
-                _dictMessageDefs = messageDefs.GroupBy(d => d.Id).Select(g => g.First()).ToList().ToDictionary(d => d.Id, d => d);
+                _dictMessageDefs = messageDefs.GroupBy(d => d.Id).Select(g => g.First()).ToDictionary(d => d.Id, d => d);
                 OnPropertyChanged(nameof(EventDefinitions));
             }
             catch (Exception)
@@ -384,7 +384,7 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.ViewModels
             // The token is read on every call, so later changes to _curToken reach the client.
             configure.AccessTokenProvider = () =>
             {
-                return Task.FromResult<string>(_curToken);
+                return Task.FromResult(_curToken);
             };
         }
 

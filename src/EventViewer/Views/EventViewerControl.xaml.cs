@@ -4,7 +4,6 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.Views
     using System.IO;
     using System.Linq;
     using System.Text;
-    using System.Text.RegularExpressions;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media.Animation;
@@ -342,12 +341,12 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.Views
                 // has just been expanded and the filters become usable again.
                 if (this._collapse)
                 {
-                    this._btnToggleFilter.Content = Regex.Unescape("\uE70E");
+                    this._btnToggleFilter.Content = "\uE70E";
                     this._lblToggleFilter.Content = EventViewerResources.SimpleFilter_HideFilters;
                 }
                 else
                 {
-                    this._btnToggleFilter.Content = Regex.Unescape("\uE70D");
+                    this._btnToggleFilter.Content = "\uE70D";
                     this._lblToggleFilter.Content = EventViewerResources.SimpleFilter_ShowFilters;
                 }
 

@@ -226,8 +226,7 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.Views
 
                 // The filter carries the name of this provider and the value 1 alongside the
                 // range, the criteria and the limit.
-                var eventFilter = new EventFilter("SimpleFilterControl", 1, dtFrom, dtUntil, isTimeWindow, filterCriteria, limit);
-                return eventFilter;
+                return new EventFilter("SimpleFilterControl", 1, dtFrom, dtUntil, isTimeWindow, filterCriteria, limit);
             }
         }
 
