@@ -25,9 +25,9 @@ namespace Ixdalin.Ace.ManagedDialogs.Common
         /// </summary>
         public static void Initialize()
         {
-            var CommonAppDataLocalLow = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Ixdalin Sicherheitssysteme");
-            var AceAppData = Path.Combine(CommonAppDataLocalLow, "Access Management System");
-            var logsFolder = Path.Combine(AceAppData, "Logs");
+            var commonAppData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Ixdalin Sicherheitssysteme");
+            var aceAppData = Path.Combine(commonAppData, "Access Management System");
+            var logsFolder = Path.Combine(aceAppData, "Logs");
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
             if (System.Diagnostics.Debugger.IsAttached)

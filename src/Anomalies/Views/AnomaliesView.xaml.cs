@@ -45,8 +45,8 @@ namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Views
             if (options != null)
             {
                 var anomalySource = new AnomalySource(options);
-                var configSource = new MasterDataRepository();
-                _anomalyRepository = new AnomalyRepository(anomalySource, configSource);
+                var masterDataRepository = new MasterDataRepository();
+                _anomalyRepository = new AnomalyRepository(anomalySource, masterDataRepository);
                 _eventRepository = new AccessEventRepository();
             }
         }
