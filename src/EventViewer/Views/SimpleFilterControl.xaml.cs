@@ -231,17 +231,17 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.Views
         }
 
         /// <summary>
-        /// Determines whether the specified AVE event matches against current filter criteria
+        /// Determines whether the specified ACE event matches against current filter criteria
         /// and therefore should be displayed.
         /// </summary>
-        /// <param name="aveEvent">
+        /// <param name="aceEvent">
         /// The event to test.
         /// </param>
         /// <returns>
-        /// Returns a value indicating whether the specified <paramref name="aveEvent"/> matches the current filter criteria
+        /// Returns a value indicating whether the specified <paramref name="aceEvent"/> matches the current filter criteria
         /// and therefore should be displayed.
         /// </returns>
-        bool IEventFilterProvider.Matches(AceEvent aveEvent)
+        bool IEventFilterProvider.Matches(AceEvent aceEvent)
         {
             return true;
         }
@@ -328,24 +328,24 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.Views
         }
 
         /// <summary>
-        /// Parses the relative number from 'TbRelativeCount' text box.
+        /// Parses the relative number from the relative count box.
         /// </summary>
         /// <returns>The relative count; otherwise -1 on failure.</returns>
         private int GetRelativeCount()
         {
-            if (string.IsNullOrEmpty(_tbRelativeCount.Text))
+            if (string.IsNullOrEmpty(_cmbRelativeCount.Text))
             {
                 return -1;
             }
 
             try
             {
-                return Convert.ToInt32(_tbRelativeCount.Text);
+                return Convert.ToInt32(_cmbRelativeCount.Text);
             }
             catch (Exception)
             {
                 // On non-numeric input, focus returns to the count box so it can be corrected.
-                _tbRelativeCount.Focus();
+                _cmbRelativeCount.Focus();
                 return -1;
             }
         }
@@ -480,11 +480,11 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.Views
         /// </summary>
         private void UpdateNumFilterCriteriaText()
         {
-            var num = GetNumFilterCriteriaText();
+            var num = GetNumFilterCriteria();
             NumFilterCriteriaText = num > 0 ? $"({num})" : string.Empty;
         }
 
-        private int GetNumFilterCriteriaText()
+        private int GetNumFilterCriteria()
         {
             int iNum = 0;
 
@@ -599,17 +599,17 @@ namespace Ixdalin.Ace.ManagedDialogs.EventViewer.Views
             // The relative count choices are 1 through 100, and the first entry (1) is
             // preselected. Loaded comes again each time the control is shown, and the list is
             // filled only the first time.
-            if (_tbRelativeCount.Items.Count > 0)
+            if (_cmbRelativeCount.Items.Count > 0)
             {
                 return;
             }
 
             for (int i = 1; i <= 100; i++)
             {
-                _tbRelativeCount.Items.Add(i);
+                _cmbRelativeCount.Items.Add(i);
             }
 
-            _tbRelativeCount.SelectedIndex = 0;
+            _cmbRelativeCount.SelectedIndex = 0;
         }
 
         /// <summary>
