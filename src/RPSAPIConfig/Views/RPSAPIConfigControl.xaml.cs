@@ -26,8 +26,8 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
     {
         private static readonly DialogLogger _logger = new DialogLogger(LogManager.GetLogger(typeof(RPSAPIConfigControl)));
         private IDmlHostDialog _hostDialog;
-        private AssemblySearcher m_searcher = new AssemblySearcher();
-        private string _msgBoxtitle = string.Empty;
+        private AssemblySearcher _searcher = new AssemblySearcher();
+        private string _msgBoxTitle = string.Empty;
 
         public RPSAPIConfigControl()
         {
@@ -72,7 +72,7 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
                 if (!await Task.Run(() => CanConnectToClient(bffUrl)).ConfigureAwait(true))
                 {
                     // The page stays disabled until a later activation reaches the backend.
-                    System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_BackendConnectFailed, _msgBoxtitle,
+                    System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_BackendConnectFailed, _msgBoxTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                     Mouse.OverrideCursor = null;
@@ -118,9 +118,9 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_ErrorGettingSettings, _msgBoxtitle,
+                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_ErrorGettingSettings, _msgBoxTitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
             }
@@ -146,10 +146,10 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
             {
                 // The scheme's default port is used when the URL names none; a path is ignored.
                 var uri = new Uri(httpAddress);
-                var ipAddress = uri.DnsSafeHost;
+                var host = uri.DnsSafeHost;
                 var port = uri.Port;
 
-                using (var client = new TcpClient(ipAddress, port))
+                using (var client = new TcpClient(host, port))
                 {
                     return true;
                 }
@@ -207,7 +207,7 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_ErrorSavingSettings, _msgBoxtitle,
+                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_ErrorSavingSettings, _msgBoxTitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                 _logger.LogError(ex.Message);
@@ -224,14 +224,14 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
             if (!CertificateStoreHelper.FindComputerCertificate("DlgMgrRootCertificationAuthority", StoreName.Root,
                 StoreLocation.LocalMachine))
             {
-                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_CertificateMissing, _msgBoxtitle,
+                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_CertificateMissing, _msgBoxTitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                 return null;
             }
 
             // With no access token found, an empty string is sent as the token.
-            var curToken = (await m_searcher.GetTellazaAccess().FirstOrDefaultAsync().ToTask().ConfigureAwait(true))
+            var curToken = (await _searcher.GetTellazaAccess().FirstOrDefaultAsync().ToTask().ConfigureAwait(true))
            ?.GetAccessToken() ?? "";
             // The token is read once here; the provider returns that same value for the lifetime
             // of the client.
@@ -247,7 +247,7 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
         {
             if (string.IsNullOrWhiteSpace(this._tbAddress.Text))
             {
-                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_InvalidInput, _msgBoxtitle, MessageBoxButton.OK,
+                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_InvalidInput, _msgBoxTitle, MessageBoxButton.OK,
                     MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                 this._tbAddress.Focus();
                 return false;
@@ -255,7 +255,7 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
 
             if (string.IsNullOrWhiteSpace(this._tbUsername.Text))
             {
-                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_InvalidInput, _msgBoxtitle, MessageBoxButton.OK,
+                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_InvalidInput, _msgBoxTitle, MessageBoxButton.OK,
                     MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                 this._tbUsername.Focus();
                 return false;
@@ -263,7 +263,7 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
 
             if (string.IsNullOrWhiteSpace(this._tbPassword.Password))
             {
-                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_InvalidInput, _msgBoxtitle, MessageBoxButton.OK,
+                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_InvalidInput, _msgBoxTitle, MessageBoxButton.OK,
                     MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                 this._tbPassword.Focus();
                 return false;
@@ -280,7 +280,7 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
             }
 
             Mouse.OverrideCursor = Cursors.Wait;
-            IDialogManagerClient _client = null;
+            IDialogManagerClient client = null;
             var prevCursor = this.Cursor;
             try
             {
@@ -290,8 +290,8 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
                 this.IsEnabled = false;
                 _pb.Visibility = Visibility.Visible;
 
-                _client = await CreateClient().ConfigureAwait(true);
-                if (_client is null)
+                client = await CreateClient().ConfigureAwait(true);
+                if (client is null)
                 {
                     return;
                 }
@@ -301,7 +301,7 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
                     UserName = this._tbUsername.Text.Crypt(),
                     Password = this._tbPassword.Password.Crypt()
                 };
-                var result = await _client.RpsApiEndpoint.ValidateAsync(config).ConfigureAwait(true);
+                var result = await client.RpsApiEndpoint.ValidateAsync(config).ConfigureAwait(true);
                 _pb.Visibility = Visibility.Collapsed;
 
                 // The dialog might have been closed by the user after connecting
@@ -322,20 +322,20 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
                     {
                         // 404 is shown as a failed connection to check the input.
                         case 404:
-                            System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_ConnectFailed, _msgBoxtitle,
+                            System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_ConnectFailed, _msgBoxTitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                             break;
 
                         // 409 is shown as no connection being available for this procedure.
                         case 409:
-                            System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_NoConnectToIntrusion, _msgBoxtitle,
+                            System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_NoConnectToIntrusion, _msgBoxTitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                             break;
 
                         default:
-                            System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_ConnectError + " " + result.ErrorMessage, _msgBoxtitle,
+                            System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_ConnectError + " " + result.ErrorMessage, _msgBoxTitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                             break;
@@ -347,14 +347,14 @@ namespace Ixdalin.Ace.ManagedDialogs.RPSAPIConfig.Views
                 _logger.LogWarning("Error during connection test", ex.ToString());
                 _pb.Visibility = Visibility.Collapsed;
 
-                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_ConnectError, _msgBoxtitle,
+                System.Windows.MessageBox.Show(RPSAPIConfigResources.Msg_ConnectError, _msgBoxTitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
 
             }
             finally
             {
-                _client?.Dispose();
+                client?.Dispose();
                 this.IsEnabled = true;
                 this.Cursor = prevCursor;
                 _pb.Visibility = Visibility.Collapsed;
