@@ -1,4 +1,5 @@
 using System;
+using Ixdalin.Ace.ManagedDialogs.Common;
 
 namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Common
 {
@@ -7,7 +8,7 @@ namespace Ixdalin.Ace.ManagedDialogs.Anomalies.Common
 		public ErrorNotificationEventArgs(Exception exception)
 		{
 			// A null exception is rejected so handlers can rely on Exception being set.
-			Ixdalin.Ace.ManagedDialogs.Common.Guard.NotNull(exception, nameof(exception));
+			Guard.NotNull(exception, nameof(exception));
 
 			Exception = exception;
 		}
